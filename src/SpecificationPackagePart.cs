@@ -27,6 +27,7 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
     /// <summary>
     /// This interface specifies the function requirements for serializing and 
     /// deserializing Spec Table Rows which are SpecificationPackagePart parts.
+    /// Implementers should read back exactly what ToStream writes for the same part.
     /// </summary>
     public interface SpecificationPackagePart
     {
