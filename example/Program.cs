@@ -62,8 +62,13 @@ class Program
         spec.Close();
 
         spec = new PipePartSpecification(file);
-        Console.WriteLine("Reopened: {0} branch rows, {1} symbols", spec.BranchTable.Branches.Count,
-            spec.BranchTable.BranchSymbols.Count);
+        Console.WriteLine("Reopened, {0} branch symbols; branch rows:", spec.BranchTable.BranchSymbols.Count);
+        foreach (BranchTableItem row in spec.BranchTable.Branches)
+        {
+            string[] symbols = new string[row.Branches.Count];
+            row.Branches.CopyTo(symbols, 0);
+            Console.WriteLine("  {0} x {1}: {2}", row.Header, row.Branch, string.Join(", ", symbols));
+        }
         GroupNote note = spec.Notes["N1"];
         Console.WriteLine("Note {0}: {1}", note.Name, note.Note);
         note.Note = "Changed text.";

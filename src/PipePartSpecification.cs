@@ -102,7 +102,7 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
         }
 
         /// <summary>
-        /// Returns the parts of a type at one size, none where the type is missing.
+        /// Returns the parts of a type at one size.
         /// </summary>
         public PartQueryResults SelectParts(string partType, NominalDiameter nd)
         {
@@ -116,8 +116,6 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
         public PartQueryResults SelectPartByFamilyGuidNominalDiameter(string partType, string familyId,
             NominalDiameter nd)
         {
-            if (!PartTypeExists(partType))
-                return new PartQueryResults(new List<Part>());
             string where = "NominalDiameter=:NDV and NominalUnit=:NDU";
             if (familyId != null)
                 where += " and PartFamilyId=:FID";
