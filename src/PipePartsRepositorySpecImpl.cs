@@ -904,87 +904,75 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
         }
 
         /// <summary>
-        /// Only the fields each operation needs for reverting are written. Any failure while
-        /// gathering them is swallowed, so only the base data is kept.
+        /// Only the fields each operation needs for reverting are written. A failure while
+        /// gathering them is passed to the caller, so no operation is logged without its keys.
         /// </summary>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
 
-            try
+            if ((this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteCreated) ||
+                (this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteRemoved) ||
+                (this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteModified))
             {
-                if ((this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteCreated) ||
-                    (this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteRemoved) ||
-                    (this.OperationCode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteModified))
-                {
-                    GetNoteData(info, context);
-                    return;
-                }
-                else if ((this.OperationCode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchCreated) ||
-                        (this.OperationCode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchRemoved))
-                {
-                    GetBranchData(info, context);
-                    return;
-                }
-                else if ((this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityCreated) ||
-                        (this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityModified) ||
-                        (this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityRemoved))
-                {
-                    GetPartPrioritesData(info, context);
-                    return;
-                }
-                else if ((this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameCreated) ||
-                        (this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameModified) ||
-                        (this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameRemoved))
-                {
-                    GetAliasNameData(info, context);
-                    return;
-                }
+                GetNoteData(info, context);
+                return;
             }
-            catch (Exception)
+            else if ((this.OperationCode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchCreated) ||
+                    (this.OperationCode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchRemoved))
             {
-
+                GetBranchData(info, context);
+                return;
+            }
+            else if ((this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityCreated) ||
+                    (this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityModified) ||
+                    (this.OperationCode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityRemoved))
+            {
+                GetPartPrioritesData(info, context);
+                return;
+            }
+            else if ((this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameCreated) ||
+                    (this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameModified) ||
+                    (this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameRemoved))
+            {
+                GetAliasNameData(info, context);
+                return;
             }
         }
 
         /// <summary>
         /// Reverses the logged operation on the given repository, using the same keys written by
-        /// GetObjectData. Errors are swallowed, so a failed revert leaves the repository unchanged
-        /// and silent.
+        /// GetObjectData. An error while reverting is passed to the caller.
         /// </summary>
         public override void DBRevertOperations(SerializationInfo info, PartsRepository pr)
         {
-            try
+            if ((this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteCreated) ||
+                (this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteModified) ||
+                (this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteRemoved))
             {
-                if ((this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteCreated) ||
-                    (this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteModified) ||
-                    (this.m_opcode == (short)PipePartSpecification.NotesOperation.NotesOperationNoteRemoved))
-                {
-                    ToNoteData(info, pr);
-                    return;
-                }
-                else if ((this.m_opcode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchCreated) ||
-                        (this.m_opcode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchRemoved))
-                {
-                    ToBranchData(info, pr);
-                    return;
-                }
-                else if ((this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityCreated) ||
-                        (this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityModified) ||
-                        (this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityRemoved))
-                {
-                    ToPartPrioritesData(info, pr);
-                    return;
-                }
-                else if ((this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameCreated) ||
-                        (this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameModified) ||
-                        (this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameRemoved))
-                {
-                    ToAliasNameData(info, pr);
-                    return;
-                }
+                ToNoteData(info, pr);
+                return;
             }
-            catch (Exception) { }
+            else if ((this.m_opcode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchCreated) ||
+                    (this.m_opcode == (short)PipePartSpecification.BranchOperation.BranchOperationBranchRemoved))
+            {
+                ToBranchData(info, pr);
+                return;
+            }
+            else if ((this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityCreated) ||
+                    (this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityModified) ||
+                    (this.m_opcode == (short)PipePartSpecification.PartPrioritesOperation.PartPrioritesOperationPartPriorityRemoved))
+            {
+                ToPartPrioritesData(info, pr);
+                return;
+            }
+            else if ((this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameCreated) ||
+                    (this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameModified) ||
+                    (this.m_opcode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameRemoved))
+            {
+                ToAliasNameData(info, pr);
+                return;
+            }
         }
 
         #region Serialization Methods
