@@ -180,9 +180,6 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                 if (bpref == null)
                     return null;
 
-                SpecPartReference spref =
-                    bpref.PartReference;
-
                 AbstractPart foundPart = null;
                 NominalDiameter foundSize;
 
@@ -553,11 +550,11 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
             this.m_bsymbols.Clear();
             this.m_btable.Clear();
 
-            foreach (object item in other.BranchSymbols)
-                this.BranchSymbols.Add((BranchSymbol)((BranchSymbol)item).Clone());
+            foreach (BranchSymbol item in other.BranchSymbols)
+                this.BranchSymbols.Add((BranchSymbol)item.Clone());
 
-            foreach (object item in other.Branches)
-                this.Branches.Add((BranchTableItem)((BranchTableItem)item).Clone());
+            foreach (BranchTableItem item in other.Branches)
+                this.Branches.Add((BranchTableItem)item.Clone());
         }
 
         #region IPnPPersistXmlStream Members
@@ -1056,7 +1053,7 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                 StringCollection sc = new StringCollection();
                 for (int i = 0; i < count; i++)
                 {
-                    string id = info.GetString(string.Format("$${0}", (object)i));
+                    string id = info.GetString(string.Format("$${0}", i));
                     sc.Add(id);
                 }
                 BranchTableItem bti = new BranchTableItem(header, branch);
@@ -1082,9 +1079,9 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                 int count = 0;
                 foreach (SpecPartReference spv in pfup.PartFamilyUseOrder)
                 {
-                    info.AddValue(string.Format("$$I{0}", (object)count), spv.PartFamilyId);
-                    info.AddValue(string.Format("$$N{0}", (object)count), spv.PartFamilyName);
-                    info.AddValue(string.Format("$$T{0}", (object)count), spv.PartType);
+                    info.AddValue(string.Format("$$I{0}", count), spv.PartFamilyId);
+                    info.AddValue(string.Format("$$N{0}", count), spv.PartFamilyName);
+                    info.AddValue(string.Format("$$T{0}", count), spv.PartType);
                     count++;
                 }
             }
@@ -1108,9 +1105,9 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                 ArrayList sc = new ArrayList();
                 for (int i = 0; i < count; i++)
                 {
-                    string id = info.GetString(string.Format("$$I{0}", (object)i));
-                    string name = info.GetString(string.Format("$$N{0}", (object)i));
-                    string parttype = info.GetString(string.Format("$$T{0}", (object)i));
+                    string id = info.GetString(string.Format("$$I{0}", i));
+                    string name = info.GetString(string.Format("$$N{0}", i));
+                    string parttype = info.GetString(string.Format("$$T{0}", i));
                     SpecPartReference spv = new SpecPartReference(parttype, name, id);
                     sc.Add(spv);
                 }
