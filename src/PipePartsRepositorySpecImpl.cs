@@ -265,9 +265,9 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
             // specification.
             Part[] partsPerUse = new Part[3];
             NominalDiameter[] ndsPerUse = new NominalDiameter[3];
-            double[] pricesPerUse = new double[3];
+            double[] overshootsPerUse = new double[3];
 
-            bool gotenOne = false;
+            bool gotPreferredFamily = false;
             SpecPartReference firstFamUse = null;
 
             // The loop ends early once any pass yields an exact match, because foundPart is then
@@ -295,13 +295,13 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                                         bpref.PartType, header];
                                 if (ptup.PartFamilyUseOrder.Count > 0)
                                 {
-                                    gotenOne = true;
+                                    gotPreferredFamily = true;
                                     // Only the first entry of the use order is used for the first
                                     // pass. Its family is excluded in the second pass.
                                     firstFamUse = (SpecPartReference)ptup.PartFamilyUseOrder[0];
                                 }
                             }
-                            if (gotenOne)
+                            if (gotPreferredFamily)
                             {
                                 results = m_spec.SelectPartByFamilyGuidNominalDiameter(
                                     bpref.PartType, firstFamUse.PartFamilyId, header);
@@ -325,7 +325,7 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                         //results with. If there are not enough uses defined we
                         //go directly to the next search
 
-                        if (gotenOne && puse == 1)
+                        if (gotPreferredFamily && puse == 1)
                         {
                             //In the second use we search for any matching ND
                             //But we do not search in the matching family again
@@ -442,13 +442,13 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                                     // strictly smaller overshoot replaces it, so ties keep the
                                     // earlier part.
                                     if (partsPerUse[puse] == null ||
-                                        (diff < pricesPerUse[puse]))
+                                        (diff < overshootsPerUse[puse]))
                                     {
                                         //Found the first option or one that is closer
                                         //to the branch size.
                                         partsPerUse[puse] = foundPart;
                                         ndsPerUse[puse] = paSize;
-                                        pricesPerUse[puse] = diff;
+                                        overshootsPerUse[puse] = diff;
                                     }
                                 }
                             }
@@ -479,10 +479,10 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
                 {
                     if (partsPerUse[i] != null)
                     {
-                        if ((foundPart == null) || (pricesPerUse[i] < diff))
+                        if ((foundPart == null) || (overshootsPerUse[i] < diff))
                         {
                             foundPart = partsPerUse[i];
-                            diff = pricesPerUse[i];
+                            diff = overshootsPerUse[i];
                             // The caller then continues from the chosen part's larger outlet size
                             // rather than the branch size.
                             foundSize = ndsPerUse[i];
@@ -1154,8 +1154,8 @@ namespace Autodesk.ProcessPower.PartsRepository.Specification
             {
                 string name = info.GetString("$$N");
                 string alias = info.GetString("$$A");
-                AliasName note = new AliasName(name, alias);
-                ppspec.SpecSettings.AliasNames.Add(note);
+                AliasName aliasName = new AliasName(name, alias);
+                ppspec.SpecSettings.AliasNames.Add(aliasName);
             }
             else if (this.OperationCode == (short)PipePartSpecification.AliasNameOperation.AliasNameOperationAliasNameModified)
             {
